@@ -204,9 +204,9 @@ public class ApiManager : MonoBehaviour
                     // default of true, and a non-false success passes the raw body through. A
                     // non-empty error replaces data only when success is false.
                     try {
-                        var definition = new { success = true, error = string.Empty };
+                        var definition = new { success = (bool?) true, error = string.Empty };
                         var json = JsonConvert.DeserializeAnonymousType (data, definition);
-                        success = json.success;
+                        success = json.success ?? true;
                         if (! success && json.error != string.Empty && json.error != null) {
                             data = json.error;
                         }

@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
+using Calvovo.Managers;
 
 /// <summary>
 /// Singleton manager providing scene management (can be overrided for scene initialization / post-initialization)

@@ -1,0 +1,8 @@
+using UnityEngine.UI;
+
+namespace Calvovo.Utils
+{
+	public class EnhancedDropdown : Dropdown
+	{
+	}
+}
