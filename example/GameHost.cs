@@ -139,21 +139,40 @@ namespace Example
 		public static string Screen()
 		{
 			var text = new StringBuilder();
+			var rows = new List<string>();
 			foreach (GameObject go in Live())
 			{
-				if (GameScene.IsPanel(go)) text.AppendLine("== " + go.name.Replace("(Clone)", string.Empty));
+				if (GameScene.IsPanel(go)) rows.Add("== " + go.name.Replace("(Clone)", string.Empty));
 				var line = new List<string>();
 				foreach (Component c in go.GetComponents<Component>())
 				{
-					if (c is Text t && t.text != string.Empty && go.GetComponentInParent<InputField>() == null && go.GetComponentInParent<Dropdown>() == null) line.Add(t.text.Replace("\n", " / "));
+					if (c is Text t && t.text != string.Empty && go.GetComponentInParent<Selectable>() == null) line.Add(Dimmed(go) ? "~" + t.text + "~" : t.text.Replace("\n", " / "));
+					if (c is Image image && image.sprite != null && int.TryParse(image.sprite.name, out int sign)) line.Add((Dimmed(go) ? "~" : string.Empty) + "signe " + (sign + 1));
 					if (c is InputField input) line.Add(go.name + ": [" + input.text + "]" + (input.colors.normalColor == Color.white ? string.Empty : " (invalide)"));
 					if (c is Dropdown dropdown) line.Add(go.name + ": [" + (dropdown.captionText != null ? dropdown.captionText.text : dropdown.value.ToString()) + "]");
 					if (c is Toggle toggle) line.Add(go.name + ": " + (toggle.isOn ? "[x]" : "[ ]"));
-					if (c is Button button) line.Add("<" + go.name + (button.interactable ? string.Empty : " inactif") + ">");
+					if (c is Button button) line.Add("<" + go.name + Caption(go) + (button.interactable ? string.Empty : " inactif") + (go.GetComponent<Image>() != null && go.GetComponent<Image>().color != Color.white ? " *" : string.Empty) + ">");
 				}
-				if (line.Count > 0) text.AppendLine("  " + string.Join("  ", line));
+				if (line.Count == 0) continue;
+				string row = "  " + string.Join("  ", line);
+				if (line.Count == 1 && line[0].StartsWith("<") && rows[^1].EndsWith(">") && rows[^1].Length < 100) rows[^1] += row;
+				else rows.Add(row);
 			}
+			foreach (string row in rows) text.AppendLine(row);
 			return text.ToString();
+		}
+
+		static string Caption(GameObject button)
+		{
+			Text caption = button.GetComponentInChildren<Text>();
+			return caption != null && caption.text != string.Empty ? ": " + caption.text : string.Empty;
+		}
+
+		// A ball that the game greyed out (a number or sign that missed).
+		static bool Dimmed(GameObject go)
+		{
+			Image image = go.GetComponentInParent<Image>();
+			return image != null && image.color.a < 0.5f;
 		}
 	}
 }

@@ -66,7 +66,7 @@ public class NativeAdView : MonoBehaviour
                 textIncent.gameObject.SetActive(incentAd.IsIncent);
                 textTitle.text = incentAd.Title;
                 textDesc.text = incentAd.Desc;
-                btnAction.GetComponentInChildren<Text>().text = incentAd.ActionText;
+                btnAction.GetComponentInChildren<Text>(true).text = incentAd.ActionText;
 
                 if (!string.IsNullOrEmpty(incentAd.IconUrl))
                 {
@@ -92,12 +92,12 @@ public class NativeAdView : MonoBehaviour
                 for (int i = 0; i < 3; i++)
                 {
                     dailyAds[i] = ads[i];
-                    dailyApps[i].GetComponentInChildren<Text>().text = dailyAds[i].Title;
+                    dailyApps[i].GetComponentInChildren<Text>(true).text = dailyAds[i].Title;
 
                     if (!string.IsNullOrEmpty(dailyAds[i].IconUrl))
                     {
                         Dictionary<string, object> dico = new Dictionary<string, object>();
-                        dico.Add("img", dailyApps[i].GetComponentInChildren<RawImage>());
+                        dico.Add("img", dailyApps[i].GetComponentInChildren<RawImage>(true));
 
                         LeanLoader.load(dailyAds[i].IconUrl,
                         new LLOptions()

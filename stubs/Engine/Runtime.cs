@@ -109,7 +109,7 @@ namespace UnityEngine
 			TextWriter writer = output;
 			if (writer != null)
 			{
-				lock (writer) writer.WriteLine((type == LogType.Log ? string.Empty : type + ": ") + text);
+				lock (writer) writer.WriteLine((type == LogType.Log ? string.Empty : type + ": ") + text + (type == LogType.Exception ? "\n" + stackTrace : string.Empty));
 			}
 			Application.Raise(text, stackTrace ?? string.Empty, type);
 		}
