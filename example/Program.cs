@@ -13,12 +13,13 @@ namespace Example
 		{
 			string url = null, prefs = "game.prefs";
 			var settings = new ServerSettings();
-			for (int i = 0; i + 1 < args.Length; i += 2)
+			for (int i = 0; i + 1 < args.Length; i++)
 			{
 				if (args[i] == "--server") url = args[i + 1];
 				else if (args[i] == "--prefs") prefs = args[i + 1];
 				else if (args[i] == "--first-draw") settings.FirstDrawDelaySeconds = int.Parse(args[i + 1]);
 				else if (args[i] == "--sphere-interval") settings.SphereIntervalSeconds = int.Parse(args[i + 1]);
+				else if (args[i] == "--port") settings.Port = int.Parse(args[i + 1]);
 			}
 			StandInServer server = null;
 			if (url == null)
@@ -28,6 +29,12 @@ namespace Example
 				url = server.Url;
 			}
 			Console.WriteLine("Serveur : " + url);
+			if (Array.IndexOf(args, "--serve") >= 0)
+			{
+				Console.ReadLine();
+				server.Dispose();
+				return 0;
+			}
 
 			var lines = new BlockingCollection<string>();
 			new Thread(() =>

@@ -396,7 +396,7 @@ namespace UnityEngine
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
 					if (t == typeof(Behaviour) && f.Name != "m_Enabled") continue;
-					if (typeof(Delegate).IsAssignableFrom(f.FieldType) || f.IsNotSerialized) continue;
+					if (typeof(Delegate).IsAssignableFrom(f.FieldType) || (f.Attributes & FieldAttributes.NotSerialized) != 0) continue;
 					bool serialized = engineType || f.IsPublic || f.IsDefined(typeof(SerializeField), false);
 					if (!serialized) continue;
 					f.SetValue(to, Map(f.GetValue(from), map));
@@ -423,7 +423,7 @@ namespace UnityEngine
 				foreach (object item in (IList)value) list.Add(Map(item, map));
 				return list;
 			}
-			if (type.IsClass && type.IsSerializable && !typeof(Delegate).IsAssignableFrom(type) && !(type.Namespace ?? string.Empty).StartsWith("System"))
+			if (type.IsClass && (type.Attributes & TypeAttributes.Serializable) != 0 && !typeof(Delegate).IsAssignableFrom(type) && !(type.Namespace ?? string.Empty).StartsWith("System"))
 			{
 				object copy = RuntimeHelpers.GetUninitializedObject(type);
 				CopyFields(value, copy, type, map);
