@@ -119,7 +119,7 @@ namespace Example
 			GameObject go = Node("ConfirmPopup", parent, false);
 			ConfirmPopup popup = go.AddComponent<ConfirmPopup>();
 			popup.textMessage = Label(go.transform, "Message");
-			popup.textButton = Btn(go.transform, "ButtonConfirm", "OK", popup.OnClickConfirm).GetComponentInChildren<Text>();
+			popup.textButton = Btn(go.transform, "ButtonConfirm", "OK", popup.OnClickConfirm).GetComponentInChildren<Text>(true);
 			Btn(go.transform, "ButtonClose", "X", popup.OnClickClose);
 			return popup;
 		}
