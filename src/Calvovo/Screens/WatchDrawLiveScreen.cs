@@ -90,7 +90,7 @@ namespace Calvovo.Screens
 				DrawManager.Instance.Replay (ReplayDraw);
 
 				//Set the replayed grids
-				if (GridManager.Instance.History != null && GridManager.Instance.History.Count > 1) 
+				if (GridManager.Instance.History != null && GridManager.Instance.History.Count > 0) 
 				{
 					//some grids were played
 					DrawManager.Instance.PlayerGrids = GridManager.Instance.GetGrids (ReplayDraw.Id);
