@@ -46,14 +46,16 @@ namespace Calvovo.Screens
 				}
 				Debug.Log("WatchDrawWaitingScreen - OnEnable() game data success=" + success + " drawTime=" + ServerManager.Instance.DrawTime);
 				gameDataLoaded = success;
+				// A new draw in the game data drops the loaded history, so the first page is asked
+				// for after it.
+				ApiManager.Instance.GetHistory(delegate(bool success2, string jsonData2) {
+					if (this == null)
+					{
+						return;
+					}
+					UpdateReplayButton();
+				}, 0, GridManager.Instance.HistoryLoadStep);
 			});
-			ApiManager.Instance.GetHistory(delegate(bool success, string jsonData) {
-				if (this == null)
-				{
-					return;
-				}
-				UpdateReplayButton();
-			}, 0, GridManager.Instance.HistoryLoadStep);
 		}
 
 		void UpdateReplayButton()
