@@ -288,8 +288,8 @@ namespace Example
 			screen.spawnPoint = Node("SpawnPoint", screen.machineObject.transform).transform;
 			screen.spawnPoint.localPosition = new Vector3(0, 300, 0);
 			screen.tube = Node("Tube", go.transform);
-			screen.rowCartouche = Node("Result", go.transform);
-			screen.grid = Slots(screen.rowCartouche.transform, "Ball", false);
+			screen.rowCartouche = Node("ResultFrame", go.transform);
+			screen.grid = Slots(Node("Result", go.transform).transform, "Ball", false);
 			screen.best = Slots(Node("BestGrid", go.transform).transform, "Best", true);
 			screen.warningBox = Label(go.transform, "Warning", "Tirage en cours : les boules déjà sorties sont affichées").gameObject;
 			screen.warningBox.SetActive(false);
