@@ -351,7 +351,11 @@ namespace Example
 			for (int i = 0; i < 7; i++)
 			{
 				if (i < 5) numbers.Add(balls[i].GetComponentInChildren<Text>(true));
-				else signs.Add(balls[i].transform.GetChild(0).GetComponent<Image>());
+				else
+				{
+					signs.Add(balls[i].transform.GetChild(0).GetComponent<Image>());
+					balls[i] = signs[i - 5].gameObject;
+				}
 			}
 			Set(row, "numbers", numbers);
 			Set(row, "signs", signs);
