@@ -45,18 +45,17 @@ namespace Calvovo.Managers
       };
 
     /// <summary>
-    /// Only fields that arrive non-empty are overwritten. Missing keys keep the template's empty
-    /// string and change nothing.
+    /// Only fields that arrive non-empty are overwritten. Missing or empty keys change nothing.
     /// </summary>
     public void HandleData(string jsonData)
     {
       var def = new { gainCode = string.Empty, expirationDate = string.Empty };
       var response = Newtonsoft.Json.JsonConvert.DeserializeAnonymousType(jsonData, def);
-      if (response.gainCode != string.Empty)
+      if (!string.IsNullOrEmpty(response.gainCode))
       {
         RefCode = response.gainCode;
       }
-      if (response.expirationDate != string.Empty)
+      if (!string.IsNullOrEmpty(response.expirationDate))
       {
         DtExpire = response.expirationDate;
       }
