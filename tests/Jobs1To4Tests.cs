@@ -28,8 +28,7 @@ namespace Tests
 				Assert.Contains("1 000 000 €", game.Screen);
 
 				game.Server.Settings.Status = "STATUS_MAINTENANCE";
-				// The start stays on the welcome screen, so the session's wait for it to go fails.
-				Assert.Throws<Xunit.Sdk.TrueException>(() => game.Restart());
+				game.Restart(false);
 				Assert.True(game.WaitFor("en maintenance"), game.Screen);
 				Assert.Contains("<ButtonConfirm: Réessayer>", game.Screen);
 				game.Server.Settings.Status = "STATUS_VERSION_OUTDATED";

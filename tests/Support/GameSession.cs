@@ -30,8 +30,8 @@ namespace Tests
 			Restart();
 		}
 
-		// A new start of the game on the same server and preferences file.
-		public void Restart()
+		// A new start of the game on the same server and preferences file; it waits for the home screen unless told not to.
+		public void Restart(bool toHome = true)
 		{
 			ResetStatics(typeof(ApiManager).Assembly);
 			ResetStatics(typeof(AudioCenter).Assembly);
@@ -40,6 +40,7 @@ namespace Tests
 			Application.quitRequested = false;
 			Host = new GameHost(Server.Url, PrefsFile, 8f);
 			Host.Start();
+			if (!toHome) return;
 			Assert.True(WaitFor("== HomeScreen"), Screen);
 			Assert.True(Host.RunUntil(() => !Screen.Contains("== WelcomeScreen"), 10), Log.ToString());
 		}
