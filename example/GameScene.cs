@@ -97,7 +97,19 @@ namespace Example
 			Btn(go.transform, "ButtonPlay", "Jouer", home.OnClickPlay);
 			Btn(go.transform, "ButtonWatchDraw", "Voir le tirage", home.OnClickWatchDraw);
 			Btn(go.transform, "ButtonExit", "Quitter", home.OnClickExit);
+			// The scene cannot hold the AudioManager made at run time: its toggles point at the prefab.
+			AudioManager audio = Resources.Load<GameObject>("Prefabs/AudioManager").GetComponent<AudioManager>();
+			SoundToggle(go.transform, "ToggleMusic", "Musique", audio.SoundTrackVolume != 0, audio.MuteSoundtrack);
+			SoundToggle(go.transform, "ToggleSounds", "Effets sonores", audio.SoundEffectsVolume != 0, audio.MuteSoundEffects);
 			return home;
+		}
+
+		static void SoundToggle(Transform parent, string name, string label, bool on, UnityAction mute)
+		{
+			Toggle toggle = Node(name, parent).AddComponent<Toggle>();
+			Label(toggle.transform, "Label", label);
+			toggle.isOn = on;
+			toggle.onValueChanged.AddListener(value => mute());
 		}
 
 		static QuickMenuPanel QuickMenu(Transform parent)

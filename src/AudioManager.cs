@@ -186,10 +186,12 @@ public class AudioManager : MonoBehaviour {
 	{
 		// Any nonzero volume becomes 0 and 0 becomes 1, so a partial level is not restored.
 		SoundTrackVolume = SoundTrackVolume == 0 ? 1 : 0;
+		Mute = SoundTrackVolume == 0 || SoundEffectsVolume == 0;
 	}
 	
 	public void MuteSoundEffects()
 	{
 		SoundEffectsVolume = SoundEffectsVolume == 0 ? 1 : 0;
+		Mute = SoundTrackVolume == 0 || SoundEffectsVolume == 0;
 	}
 }
