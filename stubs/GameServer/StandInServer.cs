@@ -98,6 +98,8 @@ namespace GameServer
         private readonly List<Gain> gains = new List<Gain> ();
         private readonly List<string> receivedLogs = new List<string> ();
         private readonly List<string> pushTokens = new List<string> ();
+        // A server over a network answers no sooner than this: the 2 ms timeout of ApiManager.SimulateNoNetwork then runs out.
+        private const int LatencyMilliseconds = 10;
         private HttpListener listener;
         private DrawRec current;
         private DateTime clock;
@@ -136,6 +138,8 @@ namespace GameServer
         public List<string> ReceivedLogs { get { lock (gate) { return new List<string> (receivedLogs); } } }
 
         public List<string> PushTokens { get { lock (gate) { return new List<string> (pushTokens); } } }
+
+        public Dictionary<string, string> UserFields (int userId) { lock (gate) { return new Dictionary<string, string> (users[userId - 1].Fields); } }
 
         public int CurrentDrawId { get { lock (gate) { Advance (DateTime.Now); return current.Id; } } }
 
@@ -205,6 +209,7 @@ namespace GameServer
                 int status = 200;
                 string type = "application/json; charset=utf-8";
                 byte[] body;
+                await Task.Delay (LatencyMilliseconds, cts.Token);
                 if (path.StartsWith ("/img/")) {
                     type = "image/png";
                     body = blankPng;

@@ -1,4 +1,4 @@
-// Small working replacement for the LeanLoader image loader: downloads on a worker, makes the texture on the main thread, caches per URL.
+// Small working replacement for the LeanLoader image loader: downloads on a worker (loopback only: no other network here), makes the texture on the main thread, caches per URL.
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
@@ -35,6 +35,8 @@ public static class LeanLoader
 			byte[] bytes;
 			try
 			{
+				if (!new Uri(url).IsLoopback)
+					throw new HttpRequestException("no network here but loopback");
 				using (HttpClient client = new HttpClient())
 					bytes = await client.GetByteArrayAsync(url);
 			}
