@@ -20,6 +20,7 @@ namespace Example
 				else if (args[i] == "--first-draw") settings.FirstDrawDelaySeconds = int.Parse(args[i + 1]);
 				else if (args[i] == "--sphere-interval") settings.SphereIntervalSeconds = int.Parse(args[i + 1]);
 				else if (args[i] == "--port") settings.Port = int.Parse(args[i + 1]);
+				else if (args[i] == "--result") settings.FixedResult = Array.ConvertAll(args[i + 1].Split(','), int.Parse);
 			}
 			StandInServer server = null;
 			if (url == null)
