@@ -45,10 +45,12 @@ namespace Example
 			}
 		}
 
-		// Runs frames until the condition holds or the game time runs out; tells whether it held.
+		// Runs frames until the condition holds or the game time runs out (never before a few real seconds, as the server answers
+		// in real time); tells whether it held.
 		public bool RunUntil(Func<bool> condition, float seconds)
 		{
-			for (float t = 0; t < seconds; t += 0.1f)
+			var clock = Stopwatch.StartNew();
+			for (float t = 0; t < seconds || clock.ElapsedMilliseconds < 5000; t += 0.1f)
 			{
 				if (condition()) return true;
 				Run(0.1f);
