@@ -54,9 +54,11 @@ public class AdvertisementManager
                 }
             }
             Debug.Log ("AdvertisementManager - RequestNativeAd() placement=" + placement + " ads=" + (ads != null ? ads.Count.ToString () : "none"));
-            if (callback != null) {
-                callback (ads);
+            // A view destroyed while the offers were on their way is not called back.
+            if (callback == null || (callback.Target is UnityEngine.Object view && !view)) {
+                return;
             }
+            callback (ads);
         });
     }
 

@@ -60,7 +60,7 @@ namespace Tests
 				Assert.DoesNotContain("Prochain tirage", past);
 
 				game.Do("click LeftArrow");
-				Assert.True(game.Host.RunUntil(() => !game.Screen.Contains("<LeftArrow"), 10), game.Screen);
+				Assert.True(game.Host.RunUntil(() => !game.Screen.Contains("<LeftArrow") && !game.Screen.Contains("Chargement"), 10), game.Screen);
 				Assert.Contains("~6~", game.Screen);
 
 				current = game.Do("click RightArrow");
