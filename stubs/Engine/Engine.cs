@@ -13,11 +13,10 @@ namespace UnityEngine
 	{
 		internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
 		internal MonoBehaviour owner;
-		internal IEnumerator routine;
 		internal object wait;
 		internal int waitFrame;
 		internal float resumeTime;
-		internal bool done, invoke;
+		internal bool done;
 	}
 
 	public static class Engine
@@ -53,9 +52,7 @@ namespace UnityEngine
 		public static void Step(float deltaTime)
 		{
 			Time.frameCount++;
-			Time.unscaledDeltaTime = deltaTime;
 			Time.deltaTime = deltaTime * Time.timeScale;
-			Time.unscaledTime += deltaTime;
 			Time.time += Time.deltaTime;
 			keysDown.Clear();
 			lock (pressed) { keysDown.UnionWith(pressed); pressed.Clear(); }
@@ -74,10 +71,13 @@ namespace UnityEngine
 				}
 			}
 
-			for (int n = posted.Count; n > 0 && posted.TryDequeue(out Action a); n--) Safe(a);
+			for (int n = posted.Count; n > 0 && posted.TryDequeue(out Action a); n--)
+			{
+				try { a(); }
+				catch (Exception e) { Debug.LogException(e); }
+			}
 			foreach (MonoBehaviour mb in behaviours.ToArray()) if (mb.started && mb.isActiveAndEnabled) Call(mb, "Update");
 			foreach (Coroutine c in coroutines.ToArray()) if (!c.done && !(c.wait is WaitForEndOfFrame) && Ready(c)) Advance(c);
-			foreach (MonoBehaviour mb in behaviours.ToArray()) if (mb.started && mb.isActiveAndEnabled) Call(mb, "LateUpdate");
 
 			for (int i = timedDestroy.Count - 1; i >= 0; i--)
 				if (timedDestroy[i].Key <= Time.time) { pendingDestroy.Add(timedDestroy[i].Value); timedDestroy.RemoveAt(i); }
@@ -158,12 +158,6 @@ namespace UnityEngine
 				m = t.GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
 			methods[key] = m;
 			return m;
-		}
-
-		static void Safe(Action a)
-		{
-			try { a(); }
-			catch (Exception e) { Debug.LogException(e); }
 		}
 
 		internal static void ComponentAdded(Component c)
@@ -251,7 +245,7 @@ namespace UnityEngine
 			else obj.destroyed = true;
 		}
 
-		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, bool invoke = false)
+		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
 		{
 			if (routine == null) return null;
 			if (!owner.gameObject.activeInHierarchy)
@@ -259,26 +253,16 @@ namespace UnityEngine
 				Debug.LogError("Coroutine couldn't be started because the the game object '" + owner.name + "' is inactive!");
 				return null;
 			}
-			var c = new Coroutine { owner = owner, routine = routine, invoke = invoke };
+			var c = new Coroutine { owner = owner };
 			c.stack.Push(routine);
 			coroutines.Add(c);
 			Advance(c);
 			return c;
 		}
 
-		internal static void StopCoroutine(Coroutine c)
+		static void StopCoroutines(MonoBehaviour owner)
 		{
-			if (c != null) c.done = true;
-		}
-
-		internal static void StopCoroutine(MonoBehaviour owner, IEnumerator routine)
-		{
-			foreach (Coroutine c in coroutines) if (c.owner == owner && c.routine == routine) c.done = true;
-		}
-
-		internal static void StopCoroutines(MonoBehaviour owner, bool invokesOnly = false)
-		{
-			foreach (Coroutine c in coroutines) if (ReferenceEquals(c.owner, owner) && (!invokesOnly || c.invoke)) c.done = true;
+			foreach (Coroutine c in coroutines) if (ReferenceEquals(c.owner, owner)) c.done = true;
 		}
 
 		static bool Ready(Coroutine c)
@@ -288,7 +272,6 @@ namespace UnityEngine
 			{
 				case WaitForSeconds _: return Time.time >= c.resumeTime;
 				case Coroutine inner: return inner.done;
-				case CustomYieldInstruction custom: return !custom.keepWaiting;
 				default: return true;
 			}
 		}
@@ -316,7 +299,7 @@ namespace UnityEngine
 					continue;
 				}
 				object y = top.Current;
-				if (y is IEnumerator nested && !(y is CustomYieldInstruction))
+				if (y is IEnumerator nested)
 				{
 					c.stack.Push(nested);
 					continue;
@@ -335,7 +318,7 @@ namespace UnityEngine
 		}
 
 		// Instantiate: clones the object's tree with its components; references inside the tree point at the clone.
-		internal static Object Clone(Object original, Transform parent)
+		internal static Object Clone(Object original)
 		{
 			GameObject source = original as GameObject ?? ((Component)original).gameObject;
 			var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
@@ -343,7 +326,6 @@ namespace UnityEngine
 			copy.name = source.name + "(Clone)";
 			foreach (var pair in map)
 				if (pair.Key is Component from && !(from is Transform)) CopyFields(from, pair.Value, from.GetType(), map);
-			copy.transform.Link(parent);
 			foreach (GameObject go in Tree(copy))
 				foreach (Component c in go.components.ToArray())
 					if (c is MonoBehaviour mb && copy.IsLive) behaviours.Add(mb);
@@ -367,7 +349,7 @@ namespace UnityEngine
 
 		static GameObject CloneTree(GameObject source, Dictionary<object, object> map)
 		{
-			var copy = new GameObject(source.name) { active = source.active, tag = source.tag };
+			var copy = new GameObject(source.name) { active = source.active };
 			map[source] = copy;
 			map[source.transform] = copy.transform;
 			Transform from = source.transform, to = copy.transform;
@@ -375,7 +357,6 @@ namespace UnityEngine
 			to.localScale = from.localScale;
 			to.localEulerAngles = from.localEulerAngles;
 			((RectTransform)to).sizeDelta = ((RectTransform)from).sizeDelta;
-			((RectTransform)to).anchoredPosition = ((RectTransform)from).anchoredPosition;
 			foreach (Component c in source.components)
 			{
 				if (c is Transform || c.destroyed) continue;

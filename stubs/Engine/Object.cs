@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum HideFlags { None = 0, HideInHierarchy = 1, DontSave = 52, HideAndDontSave = 61 }
+	public enum HideFlags { None = 0, HideAndDontSave = 61 }
 
 	public class Object
 	{
@@ -16,8 +16,6 @@ namespace UnityEngine
 
 		public virtual string name { get { return objectName; } set { objectName = value; } }
 		public HideFlags hideFlags { get; set; }
-
-		public int GetInstanceID() { return id; }
 
 		public static implicit operator bool(Object o) { return !ReferenceEquals(o, null) && !o.destroyed; }
 
@@ -31,10 +29,8 @@ namespace UnityEngine
 		public static bool operator !=(Object a, Object b) { return !(a == b); }
 		public override bool Equals(object o) { return o is Object other ? this == other : (o == null && !this); }
 		public override int GetHashCode() { return id; }
-		public override string ToString() { return name + " (" + GetType().Name + ")"; }
 
 		public static void Destroy(Object obj, float t = 0f) { Engine.Destroy(obj, t); }
-		public static void DestroyImmediate(Object obj) { Engine.DestroyNow(obj); }
 
 		public static void DontDestroyOnLoad(Object target)
 		{
@@ -42,14 +38,11 @@ namespace UnityEngine
 			if (go != null) go.transform.root.gameObject.dontDestroyOnLoad = true;
 		}
 
-		public static Object Instantiate(Object original) { return Engine.Clone(original, null); }
-		public static Object Instantiate(Object original, Transform parent) { return Engine.Clone(original, parent); }
-		public static T Instantiate<T>(T original) where T : Object { return (T)Engine.Clone(original, null); }
-		public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Engine.Clone(original, parent); }
+		public static Object Instantiate(Object original) { return Engine.Clone(original); }
+		public static T Instantiate<T>(T original) where T : Object { return (T)Engine.Clone(original); }
 
 		public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
 		public static Object FindObjectOfType(Type type) { foreach (Object o in Engine.FindAll(type)) return o; return null; }
-		public static T[] FindObjectsOfType<T>() where T : Object { return Engine.FindAll(typeof(T)).ConvertAll(o => (T)o).ToArray(); }
 	}
 
 	public sealed class GameObject : Object
@@ -71,14 +64,8 @@ namespace UnityEngine
 			Engine.Register(this);
 		}
 
-		public GameObject(string name, params Type[] components) : this(name)
-		{
-			foreach (Type t in components) AddComponent(t);
-		}
-
 		public Transform transform { get { return ownTransform; } }
 		public GameObject gameObject { get { return this; } }
-		public string tag { get; set; } = "Untagged";
 		public bool activeSelf { get { return active; } }
 		public bool activeInHierarchy { get { return active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); } }
 		internal bool IsLive { get { return !destroyed && !transform.root.gameObject.prefab; } }
@@ -148,12 +135,6 @@ namespace UnityEngine
 			}
 			return default(T);
 		}
-
-		public static GameObject Find(string name)
-		{
-			foreach (GameObject go in Engine.LiveObjects()) if (go.name == name && go.activeInHierarchy) return go;
-			return null;
-		}
 	}
 
 	public class Component : Object
@@ -165,14 +146,12 @@ namespace UnityEngine
 		public GameObject gameObject { get { return owner; } }
 		public Transform transform { get { return owner.transform; } }
 		public override string name { get { return owner.name; } set { owner.name = value; } }
-		public string tag { get { return owner.tag; } set { owner.tag = value; } }
 
 		public T GetComponent<T>() { return owner.GetComponent<T>(); }
 		public Component GetComponent(Type type) { return owner.GetComponent(type); }
 		public T[] GetComponents<T>() { return owner.GetComponents<T>(); }
 		public T GetComponentInChildren<T>(bool includeInactive = false) { return owner.GetComponentInChildren<T>(includeInactive); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return owner.GetComponentsInChildren<T>(includeInactive); }
-		public T GetComponentInParent<T>() { return owner.GetComponentInParent<T>(); }
 	}
 
 	public class Behaviour : Component
@@ -197,18 +176,7 @@ namespace UnityEngine
 	public class MonoBehaviour : Behaviour
 	{
 		public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine); }
-		public void StopCoroutine(Coroutine routine) { Engine.StopCoroutine(routine); }
-		public void StopCoroutine(IEnumerator routine) { Engine.StopCoroutine(this, routine); }
-		public void StopAllCoroutines() { Engine.StopCoroutines(this); }
-
-		public void Invoke(string methodName, float time) { StartCoroutine(InvokeRoutine(methodName, time)); }
-		public void CancelInvoke() { Engine.StopCoroutines(this, true); }
-
-		IEnumerator InvokeRoutine(string methodName, float time)
-		{
-			yield return new WaitForSeconds(time);
-			Engine.Call(this, methodName);
-		}
+		public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
 	}
 
 	public class Transform : Component, IEnumerable
@@ -219,34 +187,12 @@ namespace UnityEngine
 		public Vector3 localPosition { get; set; }
 		public Vector3 localScale { get; set; } = Vector3.one;
 		public Vector3 localEulerAngles { get; set; }
-		public Quaternion localRotation { get { return Quaternion.Euler(localEulerAngles); } set { localEulerAngles = value.eulerAngles; } }
-
-		public Vector3 position
-		{
-			get { return parentTransform == null ? localPosition : parentTransform.position + localPosition; }
-			set { localPosition = parentTransform == null ? value : value - parentTransform.position; }
-		}
-
-		public Vector3 eulerAngles
-		{
-			get { return parentTransform == null ? localEulerAngles : parentTransform.eulerAngles + localEulerAngles; }
-			set { localEulerAngles = parentTransform == null ? value : value - parentTransform.eulerAngles; }
-		}
 
 		public Transform parent { get { return parentTransform; } set { SetParent(value); } }
 		public Transform root { get { return parentTransform == null ? this : parentTransform.root; } }
 		public int childCount { get { return children.Count; } }
 		public Transform GetChild(int index) { return children[index]; }
-		public int GetSiblingIndex() { return parentTransform == null ? 0 : parentTransform.children.IndexOf(this); }
-		public void SetAsLastSibling() { if (parentTransform != null) { parentTransform.children.Remove(this); parentTransform.children.Add(this); } }
-		public void SetAsFirstSibling() { if (parentTransform != null) { parentTransform.children.Remove(this); parentTransform.children.Insert(0, this); } }
 		public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }
-
-		public Transform Find(string n)
-		{
-			foreach (Transform child in children) if (child.name == n) return child;
-			return null;
-		}
 
 		public void SetParent(Transform p, bool worldPositionStays = true)
 		{
@@ -266,6 +212,5 @@ namespace UnityEngine
 	public class RectTransform : Transform
 	{
 		public Vector2 sizeDelta { get; set; } = new Vector2(100, 100);
-		public Vector2 anchoredPosition { get; set; }
 	}
 }

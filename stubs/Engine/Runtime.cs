@@ -11,21 +11,15 @@ namespace UnityEngine
 	{
 		public static float deltaTime { get; internal set; }
 		public static float time { get; internal set; }
-		public static float unscaledDeltaTime { get; internal set; }
-		public static float unscaledTime { get; internal set; }
 		public static int frameCount { get; internal set; }
 		public static float timeScale { get; set; } = 1f;
-		public static float realtimeSinceStartup { get { return (float)(DateTime.Now - started).TotalSeconds; } }
-		static readonly DateTime started = DateTime.Now;
 	}
 
-	public enum KeyCode { None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32 }
+	public enum KeyCode { None = 0, Escape = 27 }
 
 	public static class Input
 	{
 		public static bool GetKeyDown(KeyCode key) { return Engine.keysDown.Contains(key); }
-		public static bool GetKey(KeyCode key) { return Engine.keysDown.Contains(key); }
-		public static bool GetKeyUp(KeyCode key) { return false; }
 	}
 
 	public static class Physics
@@ -36,17 +30,14 @@ namespace UnityEngine
 	public static class SleepTimeout
 	{
 		public const int NeverSleep = -1;
-		public const int SystemSetting = -2;
 	}
 
 	public static class Screen
 	{
-		public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
-		public static int width { get; set; } = 1920;
-		public static int height { get; set; } = 1080;
+		public static int sleepTimeout { get; set; }
 	}
 
-	public enum RuntimePlatform { WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
+	public enum RuntimePlatform { Android = 11 }
 
 	public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
 
@@ -57,9 +48,6 @@ namespace UnityEngine
 		public static event LogCallback logMessageReceived;
 
 		public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
-		public static bool isPlaying { get { return true; } }
-		public static string version { get { return "1.3.13"; } }
-		public static string persistentDataPath { get { return Path.GetTempPath(); } }
 
 		// Stand-in only: what the game asked the device to open, and whether it asked to quit.
 		public static string lastOpenedURL;
@@ -94,9 +82,6 @@ namespace UnityEngine
 		public static void Log(object message) { Write(message, LogType.Log); }
 		public static void LogWarning(object message) { Write(message, LogType.Warning); }
 		public static void LogError(object message) { Write(message, LogType.Error); }
-		public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
-		public static void LogWarningFormat(string format, params object[] args) { LogWarning(string.Format(format, args)); }
-		public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
 
 		public static void LogException(Exception exception)
 		{
@@ -216,36 +201,17 @@ namespace UnityEngine
 		public byte[] bytes { get { return data; } }
 	}
 
-	public class Texture : Object
-	{
-		public virtual int width { get; protected set; } = 1;
-		public virtual int height { get; protected set; } = 1;
-	}
+	public class Texture : Object { }
 
 	public class Texture2D : Texture
 	{
-		byte[] data;
-
 		public Texture2D() { }
+		public Texture2D(int width, int height) { }
 
-		public Texture2D(int width, int height)
-		{
-			this.width = width;
-			this.height = height;
-		}
-
+		// Keeps nothing (nothing is drawn); tells only whether the bytes are a PNG or JPEG image.
 		public bool LoadImage(byte[] bytes)
 		{
-			bool png = bytes != null && bytes.Length >= 24 && bytes[0] == 0x89 && bytes[1] == (byte)'P';
-			bool jpeg = bytes != null && bytes.Length >= 2 && bytes[0] == 0xFF && bytes[1] == 0xD8;
-			if (!png && !jpeg) return false;
-			data = bytes;
-			if (png)
-			{
-				width = bytes[16] << 24 | bytes[17] << 16 | bytes[18] << 8 | bytes[19];
-				height = bytes[20] << 24 | bytes[21] << 16 | bytes[22] << 8 | bytes[23];
-			}
-			return true;
+			return bytes != null && bytes.Length > 2 && ((bytes[0] == 0x89 && bytes[1] == (byte)'P') || (bytes[0] == 0xFF && bytes[1] == 0xD8));
 		}
 	}
 
@@ -265,7 +231,6 @@ namespace UnityEngine
 		public float volume = 1f;
 		public float pitch = 1f;
 		public bool loop;
-		public bool mute;
 
 		public bool isPlaying { get { return playing && (loop || (clip != null && Time.time - startTime < clip.length / Mathf.Max(pitch, 0.01f))); } }
 
@@ -276,14 +241,11 @@ namespace UnityEngine
 		}
 
 		public void Stop() { playing = false; }
-		public void Pause() { playing = false; }
-		public void PlayOneShot(AudioClip oneShot, float volumeScale = 1f) { }
 	}
 
 	public class Camera : Behaviour
 	{
 		public float aspect = 16f / 9f;
-		public static Camera main { get { return Object.FindObjectOfType<Camera>(); } }
 	}
 
 	public class Canvas : Behaviour { }
@@ -306,24 +268,6 @@ namespace UnityEngine
 	[AttributeUsage(AttributeTargets.Field)]
 	public sealed class SerializeField : Attribute { }
 
-	[AttributeUsage(AttributeTargets.Field)]
-	public sealed class HideInInspector : Attribute { }
-
-	[AttributeUsage(AttributeTargets.Field)]
-	public sealed class TextAreaAttribute : Attribute { }
-
-	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
-	public sealed class SpaceAttribute : Attribute { }
-
-	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
-	public sealed class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
-
-	[AttributeUsage(AttributeTargets.Field)]
-	public sealed class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
-
-	[AttributeUsage(AttributeTargets.Field)]
-	public sealed class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
-
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
 	public sealed class RequireComponent : Attribute
 	{
@@ -339,27 +283,5 @@ namespace UnityEngine
 	{
 		internal readonly float seconds;
 		public WaitForSeconds(float seconds) { this.seconds = seconds; }
-	}
-
-	public abstract class CustomYieldInstruction : IEnumerator
-	{
-		public abstract bool keepWaiting { get; }
-		public object Current { get { return null; } }
-		public bool MoveNext() { return keepWaiting; }
-		public void Reset() { }
-	}
-
-	public sealed class WaitUntil : CustomYieldInstruction
-	{
-		readonly Func<bool> predicate;
-		public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-		public override bool keepWaiting { get { return !predicate(); } }
-	}
-
-	public sealed class WaitWhile : CustomYieldInstruction
-	{
-		readonly Func<bool> predicate;
-		public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-		public override bool keepWaiting { get { return predicate(); } }
 	}
 }

@@ -12,8 +12,6 @@ namespace UnityEngine.Events
 	{
 		protected readonly List<Delegate> calls = new List<Delegate>();
 
-		public void RemoveAllListeners() { calls.Clear(); }
-
 		internal UnityEventBase Clone(Func<Delegate, Delegate> map)
 		{
 			var copy = (UnityEventBase)Activator.CreateInstance(GetType(), true);
@@ -26,7 +24,6 @@ namespace UnityEngine.Events
 	public class UnityEvent : UnityEventBase
 	{
 		public void AddListener(UnityAction call) { calls.Add(call); }
-		public void RemoveListener(UnityAction call) { calls.Remove(call); }
 		public void Invoke() { foreach (UnityAction call in calls.ToArray()) call(); }
 	}
 
@@ -34,7 +31,6 @@ namespace UnityEngine.Events
 	public class UnityEvent<T0> : UnityEventBase
 	{
 		public void AddListener(UnityAction<T0> call) { calls.Add(call); }
-		public void RemoveListener(UnityAction<T0> call) { calls.Remove(call); }
 		public void Invoke(T0 arg0) { foreach (UnityAction<T0> call in calls.ToArray()) call(arg0); }
 	}
 }
@@ -51,13 +47,11 @@ namespace UnityEngine.UI
 	public class Text : MaskableGraphic
 	{
 		public string text = string.Empty;
-		public int fontSize = 14;
 	}
 
 	public class Image : MaskableGraphic
 	{
 		public Sprite sprite;
-		public float fillAmount = 1f;
 	}
 
 	public class RawImage : MaskableGraphic
@@ -68,22 +62,13 @@ namespace UnityEngine.UI
 	[Serializable]
 	public struct ColorBlock
 	{
-		public Color normalColor, highlightedColor, pressedColor, disabledColor;
-		public float colorMultiplier, fadeDuration;
-
-		public static ColorBlock defaultColorBlock
-		{
-			get
-			{
-				return new ColorBlock { normalColor = Color.white, highlightedColor = new Color(0.96f, 0.96f, 0.96f), pressedColor = new Color(0.78f, 0.78f, 0.78f), disabledColor = new Color(0.78f, 0.78f, 0.78f, 0.5f), colorMultiplier = 1f, fadeDuration = 0.1f };
-			}
-		}
+		public Color normalColor;
 	}
 
 	public class Selectable : Behaviour
 	{
 		public bool interactable = true;
-		public ColorBlock colors = ColorBlock.defaultColorBlock;
+		public ColorBlock colors = new ColorBlock { normalColor = Color.white };
 	}
 
 	public class Button : Selectable
@@ -145,9 +130,7 @@ namespace UnityEngine.UI
 		public class OptionData
 		{
 			public string text;
-			public Sprite image;
 
-			public OptionData() { }
 			public OptionData(string text) { this.text = text; }
 		}
 
@@ -159,7 +142,7 @@ namespace UnityEngine.UI
 		public Text captionText;
 		public DropdownEvent onValueChanged = new DropdownEvent();
 
-		public List<OptionData> options { get { return m_Options; } set { m_Options = value; RefreshShownValue(); } }
+		public List<OptionData> options { get { return m_Options; } }
 
 		public int value
 		{
@@ -187,12 +170,6 @@ namespace UnityEngine.UI
 			RefreshShownValue();
 		}
 
-		public void AddOptions(List<OptionData> data)
-		{
-			m_Options.AddRange(data);
-			RefreshShownValue();
-		}
-
 		public void RefreshShownValue()
 		{
 			if (captionText != null) captionText.text = m_Value < m_Options.Count ? m_Options[m_Value].text : string.Empty;
@@ -205,7 +182,6 @@ namespace UnityEngine.SceneManagement
 	public struct Scene
 	{
 		public string name { get; internal set; }
-		public int buildIndex { get; internal set; }
 	}
 
 	public static class SceneManager
@@ -227,8 +203,6 @@ namespace UnityEngine.SceneManagement
 
 		public static void LoadScene(string sceneName) { pending = sceneName; }
 
-		public static void LoadScene(int sceneBuildIndex) { pending = scenes[sceneBuildIndex].Key; }
-
 		internal static void LoadPending()
 		{
 			if (pending == null) return;
@@ -241,7 +215,7 @@ namespace UnityEngine.SceneManagement
 				return;
 			}
 			foreach (GameObject go in Engine.Roots()) if (!go.dontDestroyOnLoad) Engine.DestroyNow(go);
-			active = new Scene { name = name, buildIndex = index };
+			active = new Scene { name = name };
 			GameObject root = (GameObject)Object.Instantiate(scenes[index].Value);
 			foreach (Transform child in root.transform) child.SetParent(null);
 			Engine.DestroyNow(root);
