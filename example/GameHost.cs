@@ -149,7 +149,7 @@ namespace Example
 				foreach (Component c in go.GetComponents<Component>())
 				{
 					if (c is Text t && t.text != string.Empty && go.GetComponentInParent<Selectable>() == null) line.Add(Dimmed(go) ? "~" + t.text + "~" : t.text.Replace("\n", " / "));
-					if (c is Image image && image.sprite != null && int.TryParse(image.sprite.name, out int sign)) line.Add((Dimmed(go) ? "~" : string.Empty) + "signe " + (sign + 1));
+					if (c is Image image && image.sprite != null && int.TryParse(image.sprite.name, out int sign)) line.Add(Dimmed(go) ? "~signe " + (sign + 1) + "~" : "signe " + (sign + 1));
 					if (c is InputField input) line.Add(go.name + ": [" + input.text + "]" + (input.colors.normalColor == Color.white ? string.Empty : " (invalide)"));
 					if (c is Dropdown dropdown) line.Add(go.name + ": [" + (dropdown.captionText != null ? dropdown.captionText.text : dropdown.value.ToString()) + "]");
 					if (c is Toggle toggle) line.Add(go.name + ": " + (toggle.isOn ? "[x]" : "[ ]"));
@@ -173,8 +173,9 @@ namespace Example
 		// A ball that the game greyed out (a number or sign that missed).
 		static bool Dimmed(GameObject go)
 		{
-			Image image = go.GetComponentInParent<Image>();
-			return image != null && image.color.a < 0.5f;
+			for (Transform t = go.transform; t != null; t = t.parent)
+				if (t.GetComponent<Image>() != null && t.GetComponent<Image>().color.a < 0.5f) return true;
+			return false;
 		}
 	}
 }

@@ -54,7 +54,7 @@ namespace Tests
 				Assert.True(game.WaitFor("~6~"), game.Screen);
 				string past = game.Screen;
 				Assert.Contains("  5\n  signe 1\n  signe 2\n  1\n", past);
-				Assert.Contains("  signe 1\n  ~signe 3\n", past);
+				Assert.Contains("  signe 1\n  ~signe 3~\n", past);
 				Assert.Contains("<LeftArrow", past);
 				Assert.Contains("<RightArrow", past);
 				Assert.DoesNotContain("Prochain tirage", past);
