@@ -7,8 +7,6 @@ using UnityEngine;
 /// </summary>
 public class MusicManager : MonoBehaviour
 {
-	private const int MAX_EFFECT_SOURCES = 8;
-
 	private static MusicManager instance = null;
 	public static MusicManager Instance
 	{
@@ -32,7 +30,6 @@ public class MusicManager : MonoBehaviour
 	private Coroutine fadeRoutine;
 
 	private List<AudioSource> effectSources = new List<AudioSource>();
-	private int nextEffectSource;
 	private List<AudioSource> loopSources = new List<AudioSource>();
 
 	public bool Mute
@@ -120,29 +117,7 @@ public class MusicManager : MonoBehaviour
 
 	public AudioSource PlaySound(AudioClip clip, float pitch)
 	{
-		AudioSource source = null;
-		foreach (var s in effectSources)
-		{
-			if (!s.isPlaying)
-			{
-				source = s;
-				break;
-			}
-		}
-		if (source == null)
-		{
-			if (effectSources.Count < MAX_EFFECT_SOURCES)
-			{
-				source = gameObject.AddComponent<AudioSource>();
-				effectSources.Add(source);
-			}
-			else
-			{
-				// All busy: the sources are taken back in turn.
-				source = effectSources[nextEffectSource];
-				nextEffectSource = (nextEffectSource + 1) % MAX_EFFECT_SOURCES;
-			}
-		}
+		AudioSource source = FreeSource(effectSources);
 		source.clip = clip;
 		source.pitch = pitch;
 		source.loop = false;
@@ -156,25 +131,26 @@ public class MusicManager : MonoBehaviour
 	/// </summary>
 	public AudioSource PlayLoopSound(AudioClip clip, float volume)
 	{
-		AudioSource source = null;
-		foreach (var s in loopSources)
-		{
-			if (!s.isPlaying)
-			{
-				source = s;
-				break;
-			}
-		}
-		if (source == null)
-		{
-			source = gameObject.AddComponent<AudioSource>();
-			loopSources.Add(source);
-		}
+		AudioSource source = FreeSource(loopSources);
 		source.clip = clip;
 		source.pitch = 1.0f;
 		source.loop = true;
 		source.volume = volume * AudioManager.Instance.SoundEffectsVolume;
 		source.Play();
+		return source;
+	}
+
+	private AudioSource FreeSource(List<AudioSource> sources)
+	{
+		foreach (var s in sources)
+		{
+			if (!s.isPlaying)
+			{
+				return s;
+			}
+		}
+		AudioSource source = gameObject.AddComponent<AudioSource>();
+		sources.Add(source);
 		return source;
 	}
 }
