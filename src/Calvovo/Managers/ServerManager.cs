@@ -12,7 +12,7 @@ namespace Calvovo.Managers
     private const string GAME_DATA_KEY = "GameData";
     private const int MAX_LOG_LINES = 50;
 
-    private static CultureInfo french = GetFrenchCulture();
+    private static CultureInfo french = new CultureInfo("fr-FR");
 
     public Queue<string> logQueue = new Queue<string>();
     private bool sendingLogs;
@@ -264,32 +264,10 @@ namespace Calvovo.Managers
         {
           ApiManager.Instance.SendLogs(condition);
         }
-        catch (Exception ex)
-        {
-          Debug.LogWarning("ServerManager - HandleLogMessage() SendLogs failed: " + ex.Message);
-        }
         finally
         {
           sendingLogs = false;
         }
-      }
-    }
-
-    private static CultureInfo GetFrenchCulture()
-    {
-      try
-      {
-        return new CultureInfo("fr-FR");
-      }
-      catch (CultureNotFoundException)
-      {
-        // Runtime without culture data: the French names the texts need.
-        CultureInfo culture = (CultureInfo)CultureInfo.InvariantCulture.Clone();
-        culture.DateTimeFormat.DayNames = new [] { "dimanche", "lundi", "mardi", "mercredi", "jeudi", "vendredi", "samedi" };
-        culture.DateTimeFormat.MonthNames = new [] { "janvier", "février", "mars", "avril", "mai", "juin", "juillet", "août", "septembre", "octobre", "novembre", "décembre", "" };
-        culture.DateTimeFormat.MonthGenitiveNames = culture.DateTimeFormat.MonthNames;
-        culture.NumberFormat.NumberDecimalSeparator = ",";
-        return culture;
       }
     }
 
@@ -303,12 +281,7 @@ namespace Calvovo.Managers
 
     private static bool TryParseDate(string text, out DateTime date)
     {
-      string[] formats = { "yyyy-MM-dd HH:mm:ss", "yyyy-MM-dd'T'HH:mm:ss", "yyyy-MM-dd HH:mm", "yyyy-MM-dd" };
-      if (DateTime.TryParseExact(text, formats, CultureInfo.InvariantCulture, DateTimeStyles.None, out date))
-      {
-        return true;
-      }
-      return DateTime.TryParse(text, CultureInfo.InvariantCulture, DateTimeStyles.None, out date);
+      return DateTime.TryParseExact(text, "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out date);
     }
   }
 }
