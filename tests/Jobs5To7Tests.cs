@@ -54,6 +54,14 @@ namespace Tests
 				Assert.Null(ServerManager.Instance.GameData);
 				Assert.Equal(1, DrawManager.Instance.SavedDraw.Prizes.Single().Rank);
 				Assert.Contains("== MyPrizesScreen", game.Do("click ButtonConfirm"));
+
+				ProfileManager profile = ProfileManager.Instance;
+				profile.LastName = profile.FirstName = profile.Address = profile.City = profile.Country = profile.BirthDate = profile.ZipCode = profile.Phone = "X";
+				profile.Email = "x@example.com";
+				Assert.True(game.WaitFor("<ButtonPrize"), game.Screen);
+				game.Do("click ButtonPrize", "click ButtonClaim");
+				Assert.True(game.WaitFor("Valable jusqu'au"), game.Screen + game.Log);
+				Assert.Matches("\n  [A-Z2-9]{8}\n", game.Screen);
 			}
 		}
 

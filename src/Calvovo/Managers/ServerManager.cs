@@ -192,6 +192,8 @@ namespace Calvovo.Managers
     {
       Debug.Log("ServerManager - ClearGameData()");
       GameData = null;
+      // The history loaded before a draw ends lacks its gains: the next screen asks for it again.
+      GridManager.Instance.ClearCache();
     }
 
     public Prize GetPrizeByRank(int rank)
