@@ -128,17 +128,19 @@ namespace Tests
 		}
 
 		[Fact]
-		public void WinnersAreLoadedOnceFromTheServer()
+		public void WinnersAreLoadedOnceADrawFromTheServer()
 		{
 			using (var game = DrawSoon())
 			{
 				Play(game, 1, 2, 3, 4, 5, 1, 3);
-				AwaitDrawEnd(game, "click ButtonReturn");
+				game.Do("click ButtonReturn", "click MenuWinners");
+				Assert.True(game.WaitFor("Aucun gagnant pour le moment"), game.Screen);
+				AwaitDrawEnd(game, "key escape");
 				game.Do("click MenuWinners");
 				Assert.True(game.WaitFor("10000 € en cash"), game.Screen);
 				Assert.Contains("Joueur 1", game.Screen);
 				Assert.Contains("10000 € en cash", game.Do("key escape", "click MenuWinners"));
-				Assert.Equal(1, Count(game.Log.ToString(), "/gain"));
+				Assert.Equal(2, Count(game.Log.ToString(), "/gain"));
 			}
 		}
 

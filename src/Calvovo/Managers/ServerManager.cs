@@ -171,10 +171,11 @@ namespace Calvovo.Managers
       }
       prizes.Sort(Prize.comparison);
 
-      // A new draw makes the cached grids and history stale: GetCurrentGrids reloads them.
+      // A new draw makes the cached grids, history and winners stale: they are asked for again.
       if (DrawId != 0 && DrawId != response.drawId)
       {
         GridManager.Instance.GridsLoaded = false;
+        AllWinners = null;
       }
 
       DrawId = response.drawId;
