@@ -1,4 +1,5 @@
-// Stand-in for the Facebook.Unity sign-in service, plain: init and login succeed locally, "/me" answers from FB.Profile.
+// Stand-in for the Facebook.Unity sign-in service, plain: init and login succeed locally, "/me" answers from FB.Profile,
+// the profile of a local account (a test may set its own).
 using System.Collections.Generic;
 using System.Text.Json;
 using UnityEngine;
@@ -39,7 +40,10 @@ namespace Facebook.Unity
 
 	public static class FB
 	{
-		public static Dictionary<string, object> Profile = new Dictionary<string, object>();
+		public static Dictionary<string, object> Profile = new Dictionary<string, object> {
+			{ "first_name", "Camille" }, { "last_name", "Durand" }, { "email", "camille.durand@exemple.fr" },
+			{ "gender", "female" }, { "birthday", "04/12/1988" }
+		};
 
 		public static bool IsInitialized { get; private set; }
 		public static bool IsLoggedIn { get { return AccessToken.CurrentAccessToken != null; } }
