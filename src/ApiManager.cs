@@ -188,9 +188,7 @@ public class ApiManager : MonoBehaviour
                             UserManager.Instance.AuthToken = null;
                             Login (delegate(bool loginSuccess, string loginJsonData) {
                                 if (loginSuccess) {
-                                    // The replay omits method and addHeaders, so it falls back to
-                                    // POST with headers even if the first request was a GET.
-                                    DoRequest (url, postData, callback);
+                                    DoRequest (url, postData, callback, method, addHeaders);
                                 }
                                 else if (callback != null) {
                                     callback.Invoke (false, "{\"error\":\"Auth failed\"}");
@@ -202,7 +200,8 @@ public class ApiManager : MonoBehaviour
 
                     // The body is read as { success, error }. A missing "success" keeps its
                     // default of true, and a non-false success passes the raw body through. A
-                    // non-empty error replaces data only when success is false.
+                    // non-empty error replaces data only when success is false. A status outside
+                    // 2xx is a failure whatever the body says.
                     try {
                         var definition = new { success = (bool?) true, error = string.Empty };
                         var json = JsonConvert.DeserializeAnonymousType (data, definition);
@@ -212,9 +211,12 @@ public class ApiManager : MonoBehaviour
                         }
                     }
                     catch {
-                        // A body that is not JSON counts as success, so plain-text replies reach
-                        // the callback as success=true.
+                        // A body that is not JSON counts as success, so plain-text replies with a
+                        // 2xx status reach the callback as success=true.
                         success = true;
+                    }
+                    if (resp.StatusCode < 200 || resp.StatusCode >= 300) {
+                        success = false;
                     }
                     break;
                 }
@@ -304,11 +306,19 @@ public class ApiManager : MonoBehaviour
         var data = new NameValueCollection ();
         data.Add ("id", deviceId);
         PhpPOST ("/status", data, (bool success, string jsonData) => {
+            // Fields missing from the reply keep these defaults: cacheVersion 0 and forceBoot
+            // "N". A reply that is not JSON counts as a failure.
+            var definition = new { status = String.Empty, cacheVersion = 0 , forceBoot = "N"};
+            var json = definition;
             if (success) {
-                // Fields missing from the reply keep these defaults: cacheVersion 0 and forceBoot
-                // "N".
-                var definition = new { status = String.Empty, cacheVersion = 0 , forceBoot = "N"};
-                var json = JsonConvert.DeserializeAnonymousType(jsonData, definition);
+                try {
+                    json = JsonConvert.DeserializeAnonymousType(jsonData, definition);
+                }
+                catch (JsonException) {
+                    success = false;
+                }
+            }
+            if (success) {
                 switch (json.status) {
                     case "STATUS_OK" :
                         break;
@@ -348,8 +358,8 @@ public class ApiManager : MonoBehaviour
                 callback.Invoke (true, null);
             }
 
-            // Profile values queued before login in UpdateUser are flushed after either path. They
-            // are added again on every call and never cleared.
+            // Profile values queued before login in UpdateUser are flushed after either path, and
+            // the queue is emptied once they are sent.
             this.UpdateUser(this.UserValues);
             return;
         }
@@ -605,19 +615,27 @@ public class ApiManager : MonoBehaviour
             return;
         }
 
-        // Before login, values are queued in UserValues to send later. Dictionary.Add throws if a
-        // key is already queued.
+        // Before login, values are queued in UserValues to send later; a key queued again keeps
+        // its latest value. The queue itself stays queued when it is flushed before login.
         if (!IsLoggedIn()) {
             if (this.UserValues == null)
             {
                 this.UserValues = new Dictionary<string, string>();
             }
+            if (values == this.UserValues)
+            {
+                return;
+            }
             foreach (KeyValuePair<string, string> v in values)
             {
-                this.UserValues.Add(v.Key.ToString(), v.Value.ToString());
+                this.UserValues[v.Key.ToString()] = v.Value.ToString();
             }
 
             return;
+        }
+        if (values == this.UserValues)
+        {
+            this.UserValues = null;
         }
 
         var data = new NameValueCollection ();

@@ -34,7 +34,8 @@ public class AppSceneManager : MonoBehaviour
                 AudioManager.Instance.SoundTrackVolume = 1;
             }
             // Subscribed only under the initialized guard, so the log handler is not added again
-            // on each scene load. After Reinitialize, though, it is subscribed a second time.
+            // on each scene load; after Reinitialize the old subscription is removed first.
+            Application.logMessageReceived -= new Application.LogCallback(ServerManager.Instance.HandleLogMessage);
             Application.logMessageReceived += new Application.LogCallback(ServerManager.Instance.HandleLogMessage);
         }
     }

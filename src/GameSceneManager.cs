@@ -129,9 +129,12 @@ public class GameSceneManager : AppSceneManager
 	public void ShowPreviousScreen()
 	{
 		// The name test sends a home-screen back target through ShowHomeScreen, so the current
-		// prefab screen is destroyed and the quick menu comes back.
+		// prefab screen is destroyed and the quick menu comes back. Any other back target takes
+		// the place of the current prefab screen.
 		if (this.previousScreen != null && this.previousScreen.name != "HomeScreen")
 		{
+			UnityEngine.Object.Destroy(this.currentScreen);
+			this.currentScreen = this.previousScreen.gameObject;
 			this.ShowScreen(this.previousScreen, null);
 		}
 		else
@@ -212,10 +215,13 @@ public class GameSceneManager : AppSceneManager
 
 	public void ShowMyProfileScreen(MonoBehaviour backScreen = null)
 	{
-		// backScreen binds to the bool parameter through UnityEngine.Object's implicit bool
-		// conversion. The old screen is destroyed only when backScreen is a live object, and
-		// previousScreen is set to null.
-		this.ShowScreen(this.screenPrefabs.myProfileScreenPrefab, backScreen, null);
+		// A back screen is kept, hidden, for Back to show again; without one the old screen is
+		// destroyed.
+		this.ShowScreen(this.screenPrefabs.myProfileScreenPrefab, backScreen == null, backScreen);
+		if (backScreen != null)
+		{
+			backScreen.gameObject.SetActive(false);
+		}
 		this.currentScreen.GetComponent<MyProfileScreen>().confirmPopup = this.popups.confirmPopup;
 		this.currentScreen.GetComponent<MyProfileScreen>().confirmCancelPopup = this.popups.confirmCancelPopup;
 		this.currentScreen.GetComponent<MyProfileScreen>().OnBack += this.ShowPreviousScreen;

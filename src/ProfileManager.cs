@@ -55,7 +55,7 @@ public class ProfileManager
     {
       return false;
     }
-    Regex regEx = new Regex(@"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,3})+)$");
+    Regex regEx = new Regex(@"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,})+)$");
     Match match = regEx.Match(email);
     return match.Success;
   }
@@ -107,7 +107,8 @@ public class ProfileManager
   }
 
   /// <summary>
-  /// Expects day/month/year. Fewer than three parts gives 0, and age is whole days divided by 365.
+  /// Expects day/month/year. Fewer than three parts, or parts that form no date, give 0, and age
+  /// is whole days divided by 365.
   /// </summary>
   public int GetAge()
   {
@@ -128,7 +129,10 @@ public class ProfileManager
 			var dtBirthDate = intYear + '-' + intMonth + '-' + intDay;
 			DateTime dtBirthDateConverted = DateTime.Now;
 
-			DateTime.TryParse(dtBirthDate, out dtBirthDateConverted);
+			if (!DateTime.TryParse(dtBirthDate, out dtBirthDateConverted))
+			{
+				return 0;
+			}
 
 			TimeSpan age = DateTime.Now - dtBirthDateConverted;
 

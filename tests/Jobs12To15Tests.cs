@@ -59,7 +59,8 @@ namespace Tests
 				Assert.Contains("== ConfirmCancelPopup", game.Do("type InputEmail jeanne@exemple.fr", "key escape"));
 				game.Do("click ButtonOk");
 				Assert.True(game.WaitFor("Vos coordonnées ont été mises à jour"), game.Screen);
-				Assert.Contains("== HomeScreen", game.Do("click ButtonConfirm"));
+				Assert.Contains("== MyPrizesScreen", game.Do("click ButtonConfirm"));
+				Assert.DoesNotContain("== MyProfileScreen", game.Screen);
 				Func<Dictionary<string, string>> fields = () => game.Server.UserFields(UserManager.Instance.UserID);
 				Assert.True(game.Host.RunUntil(() => fields().ContainsKey("fuid"), 20));
 				Assert.Equal("10000000001", fields()["fuid"]);
@@ -72,6 +73,13 @@ namespace Tests
 				Assert.Contains("InputEmail: [jeanne@exemple.fr]\n", screen);
 				Assert.Contains("DropdownMonth: [01]", screen);
 				Assert.Contains("<ButtonValidate: Valider inactif>", screen);
+
+				game.Server.Dispose();
+				game.Do("type InputCity Lyon", "click ButtonValidate");
+				Assert.True(game.WaitFor("Une erreur est survenue"), game.Screen);
+				screen = game.Do("click ButtonConfirm");
+				Assert.Contains("== MyProfileScreen", screen);
+				Assert.Contains("<ButtonValidate: Valider>", screen);
 			}
 		}
 
@@ -171,6 +179,7 @@ namespace Tests
 			Assert.False(profile.CheckEmail("a@b"));
 			Assert.False(profile.CheckEmail(null));
 			Assert.True(profile.CheckEmail("jean-paul.x@mail-box.co.uk"));
+			Assert.True(profile.CheckEmail("marie@exemple.info"));
 
 			profile.BirthDate = DateTime.Today.AddYears(-30).AddDays(-20).ToString("dd/MM/yyyy");
 			Assert.Equal(30, profile.GetAge());
@@ -188,6 +197,11 @@ namespace Tests
 				Assert.Equal((false, "INVALID_GRID"), Call(game, cb => api.PhpPOST("/grid/addUserGrid", null, cb)));
 				(bool ok, string html) = Call(game, cb => api.GET("/ads/click", cb));
 				Assert.True(ok && html.Contains("<h1>"));
+
+				Assert.Equal((false, "Method Not Allowed"), Call(game, cb => api.PhpPOST("/draw/getCurrent", null, cb)));
+				api.phpGateway = game.Server.Url + "/ads/click?path=";
+				Assert.False(Call(game, cb => api.GetStatus(cb)).ok);
+				api.phpGateway = game.Server.Url;
 
 				int logins = game.Log.ToString().Split("/user/login").Length;
 				game.Server.ExpireSessions();

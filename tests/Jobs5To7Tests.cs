@@ -30,6 +30,9 @@ namespace Tests
 				Assert.Contains("== PickScreen", game.Do("click ButtonPlay"));
 				game.Do("click ButtonBack", "click ButtonWatchDraw");
 				Assert.True(game.WaitFor("== WatchDrawLiveScreen", 60), game.Screen);
+				int mark = game.Log.ToString().Length;
+				game.Server.Dispose();
+				Assert.True(game.Host.RunUntil(() => game.Log.ToString().Substring(mark).Contains("NextDraw in"), 10), game.Log.ToString());
 				game.Host.Run(8);
 				Assert.Single(Regex.Matches(game.Log.ToString(), "TrackPageview\\(\\) WatchDrawLiveScreen"));
 			}

@@ -93,6 +93,10 @@ namespace Tests
 			{
 				game.Do("click MenuMyGains");
 				Assert.True(game.WaitFor("Vous n'avez pas de gain pour le moment"), game.Screen);
+				GridManager.Instance.ClearCache();
+				GridManager.Instance.HandleHistory(Page(DrawJson(8, "N", "") + "," + DrawJson(7, "N", "")), 0, 2);
+				GridManager.Instance.History.ForEach(d => d.IsOpened = true);
+				Assert.Contains("<ButtonMore", game.Do("key escape", "click MenuMyGains"));
 				game.Do("key escape");
 				Play(game, 1, 2, 3, 4, 6, 1, 3);
 				Play(game, 1, 2, 3, 7, 8, 1, 2);
@@ -118,7 +122,8 @@ namespace Tests
 				profile.Email = "x@example.com";
 				profile.BirthDate = "1990-01-01";
 				profile.ZipCode = profile.Phone = "75000";
-				game.Do("key escape", "click ButtonCancel", "click MenuMyGains", "wait 1", "click ButtonPrize");
+				Assert.Contains("== MyPrizesScreen", game.Do("key escape", "click ButtonCancel", "wait 1"));
+				game.Do("click ButtonPrize");
 				Assert.Contains("== PrizeDetailsPopup\n  100 € en cash", game.Screen);
 				game.Do("click ButtonClaim");
 				Assert.True(game.WaitFor("Valable jusqu'au"), game.Screen);

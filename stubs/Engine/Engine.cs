@@ -260,7 +260,7 @@ namespace UnityEngine
 			return c;
 		}
 
-		static void StopCoroutines(MonoBehaviour owner)
+		internal static void StopCoroutines(MonoBehaviour owner)
 		{
 			foreach (Coroutine c in coroutines) if (ReferenceEquals(c.owner, owner)) c.done = true;
 		}

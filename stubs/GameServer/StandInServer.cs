@@ -85,6 +85,7 @@ namespace GameServer
             "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAAC0lEQVR4nGNgAAIAAAUAAXpeqz8AAAAASUVORK5CYII=");
         private static readonly JsonSerializerOptions jsonOptions = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
         private static readonly HashSet<string> openPaths = new HashSet<string> { "/status", "/user/login", "/push/register", "/sendLogs", "/ads/confirm" };
+        private static readonly HashSet<string> getPaths = new HashSet<string> { "/draw/getCurrent", "/draw/live", "/ads/confirm" };
 
         private readonly object gate = new object ();
         private readonly Random random;
@@ -210,7 +211,12 @@ namespace GameServer
                 string type = "application/json; charset=utf-8";
                 byte[] body;
                 await Task.Delay (LatencyMilliseconds, cts.Token);
-                if (path.StartsWith ("/img/")) {
+                if (getPaths.Contains (path) && request.HttpMethod != "GET") {
+                    status = 405;
+                    type = "text/plain; charset=utf-8";
+                    body = Encoding.UTF8.GetBytes ("Method Not Allowed");
+                }
+                else if (path.StartsWith ("/img/")) {
                     type = "image/png";
                     body = blankPng;
                 }

@@ -148,6 +148,15 @@ namespace Calvovo.Managers
 
       ApiManager.Instance.LiveDrawUpdate(
         (success, jsonData) => {
+          // A failed update keeps the draw as it was; the callback still runs.
+          if (!success)
+          {
+            if (callback != null)
+            {
+              callback();
+            }
+            return;
+          }
           // Template only; it gives DeserializeAnonymousType the shape of the response.
           var def = new { id = "0", state = "N", balls = new int[]{0}, zodiacs = new int[]{0}, next = 0.0f };
           var response = Newtonsoft.Json.JsonConvert.DeserializeAnonymousType(jsonData, def);

@@ -124,14 +124,16 @@ namespace Calvovo.Screens
 					}
 				}
 
-				// The "more" button appears only below a non-empty list; with no unopened draws
-				// only the no-prize text shows, even if older pages remain.
+				// The "more" button shows while older pages remain, below the list or, once a
+				// page is loaded, below the no-prize text.
 				if (! GridManager.Instance.HistoryCompleted)
 					this.AddMoreButtonItem();
 
 			} else
 			{
 				this.AddNoPrizeItem("Vous n'avez pas de gain pour le moment");
+				if (GridManager.Instance.History != null && ! GridManager.Instance.HistoryCompleted)
+					this.AddMoreButtonItem();
 			}
 		}
 
@@ -140,8 +142,9 @@ namespace Calvovo.Screens
 			if (ProfileManager.Instance.IsProfileCompleted())
 			{
 				prizeDetailsPopup.gameObject.SetActive(true);
-				// Subscribes again on each click with no unsubscribe, so one reload can run
-				// FillData several times.
+				// Unsubscribed first, so one reload runs FillData once however often a prize
+				// was opened.
+				prizeDetailsPopup.OnReloadHistory -= ForceReloadHistory;
 				prizeDetailsPopup.OnReloadHistory += ForceReloadHistory;
 				prizeDetailsPopup.ShowPopup(prize);
 			} else

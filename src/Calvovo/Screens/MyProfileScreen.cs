@@ -393,7 +393,7 @@ namespace Calvovo.Screens
 
 		/// <summary>
 		/// The captions are stored as "dd/mm/yyyy". The popup closes the screen only when exitAfter
-		/// is set, and it shows whether or not the save succeeded.
+		/// is set and the save succeeded; a failed save shows the error and keeps validate active.
 		/// </summary>
 		public void SaveProfile(bool exitAfter = false)
 		{
@@ -424,6 +424,12 @@ namespace Calvovo.Screens
 			ApiManager.Instance.SaveProfile(delegate(bool success, string jsonData) {
 
 				this.confirmPopup.gameObject.SetActive(true);
+				if (!success)
+				{
+					this.validateButton.interactable = true;
+					this.confirmPopup.ShowPopup("error.GENERIC".Localize());
+					return;
+				}
 				System.Action callback = null;
 				if (exitAfter)
 					callback = ExitScreen;

@@ -105,8 +105,8 @@ namespace Calvovo.Screens
 		}
 
 		/// <summary>
-		/// Keeps the first nbToKeepCount picked numbers and unselects the rest, walking backwards
-		/// so removal does not shift unvisited entries. Picked signs are left as they are.
+		/// Keeps the first nbToKeepCount picked numbers and signsToKeepCount picked signs and
+		/// unselects the rest, walking backwards so removal does not shift unvisited entries.
 		/// </summary>
 		public void Clear(int nbToKeepCount, int signsToKeepCount)
 		{
@@ -115,6 +115,12 @@ namespace Calvovo.Screens
 				PickElement element = selectedNumberElements [i];
 				element.Unselect ();
 				selectedNumberElements.Remove (element);
+			}
+			for (int i = selectedSignElements.Count - 1; i >= signsToKeepCount; i--)
+			{
+				PickElement element = selectedSignElements [i];
+				element.Unselect ();
+				selectedSignElements.Remove (element);
 			}
 		}
 

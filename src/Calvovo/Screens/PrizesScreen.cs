@@ -28,13 +28,14 @@ namespace Calvovo.Screens
 			// The list is filled only once the game data call returns, and the success flag is not
 			// checked.
 			ApiManager.Instance.GetGameData (delegate(bool success, string jsonData) {
+				StopAllCoroutines();
 				StartCoroutine(FillData());
 			});
 		}
 			
 		/// <summary>
 		/// Clears again because the screen may have been refilled between the request and this
-		/// reply. One prize is added per frame.
+		/// reply. One prize is added per frame, and a newer reply stops an older fill.
 		/// </summary>
 		IEnumerator FillData() 
 		{
@@ -113,7 +114,10 @@ namespace Calvovo.Screens
 		void OnPreviewLoaded (Texture2D tex, Dictionary<string, System.Object> dico)
 		{
 			RawImage img = dico ["img"] as RawImage;
-			img.texture = tex;
+			if (img != null)
+			{
+				img.texture = tex;
+			}
 		}
 
 

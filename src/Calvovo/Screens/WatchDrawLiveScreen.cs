@@ -115,6 +115,7 @@ namespace Calvovo.Screens
 
 			// reset props
 			bestRank = 18;
+			bestNbBalls = 0;
 
 			jackpotBox.SetActive (false);
 			tube.SetActive (false);
@@ -389,8 +390,9 @@ namespace Calvovo.Screens
 			{
 				warningBox.SetActive (false);
 				PositionBallAtStart(go);
+				int count = balls.Count;
 				go.GetComponent<SphereController>().OnStop += delegate {
-					SetIcon (grid [balls.Count-1], id, balls.Count, true);
+					SetIcon (grid [count-1], id, count, true);
 					if(onStop != null)
 					{
 						onStop();
@@ -443,7 +445,7 @@ namespace Calvovo.Screens
 				{
 					balls [i].SetActive (true);
 				}
-				if (DrawManager.Instance.CurrentDraw.Count () < 5) 
+				if (DrawManager.Instance.CurrentDraw.Count () <= 5) 
 				{
 					videoController.ShowNumberDraw ();
 				} 
