@@ -616,7 +616,7 @@ public class ApiManager : MonoBehaviour
         }
 
         // Before login, values are queued in UserValues to send later; a key queued again keeps
-        // its latest value. The queue itself stays queued when it is flushed before login.
+        // its latest value. Flushing the queue before login leaves it as it is.
         if (!IsLoggedIn()) {
             if (this.UserValues == null)
             {
