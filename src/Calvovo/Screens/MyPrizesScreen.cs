@@ -142,8 +142,8 @@ namespace Calvovo.Screens
 			if (ProfileManager.Instance.IsProfileCompleted())
 			{
 				prizeDetailsPopup.gameObject.SetActive(true);
-				// Unsubscribed first, so one reload runs FillData once however often a prize
-				// was opened.
+				// Unsubscribed first, and again when the screen goes, so one reload runs FillData
+				// once however often a prize was opened.
 				prizeDetailsPopup.OnReloadHistory -= ForceReloadHistory;
 				prizeDetailsPopup.OnReloadHistory += ForceReloadHistory;
 				prizeDetailsPopup.ShowPopup(prize);
@@ -156,6 +156,12 @@ namespace Calvovo.Screens
 					OnProfile(this);
 				});
 			}
+		}
+
+		private void OnDestroy()
+		{
+			if (prizeDetailsPopup != null)
+				prizeDetailsPopup.OnReloadHistory -= ForceReloadHistory;
 		}
 
 		private void ForceReloadHistory()
