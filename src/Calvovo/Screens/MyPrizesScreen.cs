@@ -124,17 +124,15 @@ namespace Calvovo.Screens
 					}
 				}
 
-				// The "more" button shows while older pages remain, below the list or, once a
-				// page is loaded, below the no-prize text.
-				if (! GridManager.Instance.HistoryCompleted)
-					this.AddMoreButtonItem();
-
 			} else
 			{
 				this.AddNoPrizeItem("Vous n'avez pas de gain pour le moment");
-				if (GridManager.Instance.History != null && ! GridManager.Instance.HistoryCompleted)
-					this.AddMoreButtonItem();
 			}
+
+			// The "more" button shows while older pages of a loaded history remain, below the
+			// list or below the no-prize text.
+			if (GridManager.Instance.History != null && ! GridManager.Instance.HistoryCompleted)
+				this.AddMoreButtonItem();
 		}
 
 		private void OnPrizeClicked(Prize prize)
