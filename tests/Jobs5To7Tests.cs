@@ -53,7 +53,7 @@ namespace Tests
 				Assert.Contains("JACKPOT !", game.Screen);
 				Assert.Contains("1000000 €", game.Screen);
 				Assert.Contains("Grilles gagnantes : 1", game.Screen);
-				Assert.Contains("Fin du tirage", game.Screen);
+				Assert.True(game.WaitFor("Fin du tirage", 1), game.Screen);
 				Assert.Null(ServerManager.Instance.GameData);
 				Assert.Equal(1, DrawManager.Instance.SavedDraw.Prizes.Single().Rank);
 				Assert.Contains("== MyPrizesScreen", game.Do("click ButtonConfirm"));
