@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests
 {
-	public class Jobs1To4Tests
+	public class StartAndPlayTests
 	{
 		static string Since(GameSession game, int mark) { return game.Log.ToString().Substring(mark); }
 

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests
 {
-	public class Jobs8To11Tests
+	public class GridsPrizesAndWinnersTests
 	{
 		static readonly int[] Result = { 1, 2, 3, 4, 5, 1, 2 };
 

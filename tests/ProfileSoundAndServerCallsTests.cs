@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Tests
 {
-	public class Jobs12To15Tests
+	public class ProfileSoundAndServerCallsTests
 	{
 		static (bool ok, string data) Call(GameSession game, Action<ApiManager.HTTPCallbackDelegate> call)
 		{

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests
 {
-	public class Jobs5To7Tests
+	public class WatchDrawTests
 	{
 		static readonly string[] PlayFirstNumbersAndSigns = { "click ButtonPlay", "click Number1", "click Number2", "click Number3", "click Number4", "click Number5", "click Sign1", "click Sign2", "click ButtonValidate" };
 
