@@ -120,21 +120,21 @@ public class ProfileManager
 				return 0;
 			}
 
-			var intYear = parts[2];
-			var intMonth = parts[1];
-			var intDay = parts[0];
+			var year = parts[2];
+			var month = parts[1];
+			var day = parts[0];
 
 			// For example, 25/06/1966 becomes "1966-06-25", which DateTime.TryParse reads as
 			// year-month-day.
-			var dtBirthDate = intYear + '-' + intMonth + '-' + intDay;
-			DateTime dtBirthDateConverted = DateTime.Now;
+			var birthDateText = year + '-' + month + '-' + day;
+			DateTime dtBirthDate;
 
-			if (!DateTime.TryParse(dtBirthDate, out dtBirthDateConverted))
+			if (!DateTime.TryParse(birthDateText, out dtBirthDate))
 			{
 				return 0;
 			}
 
-			TimeSpan age = DateTime.Now - dtBirthDateConverted;
+			TimeSpan age = DateTime.Now - dtBirthDate;
 
 			return Math.Max(age.Days / 365, 0);
 		}else{

@@ -139,11 +139,11 @@ namespace Calvovo.Managers
         // The draw result is only set when the server sent balls.
         if (da.balls.Length > 0)
         {
-          var ball = new List<int>();
-          ball.AddRange(da.balls);
-          ball.AddRange(da.zodiacs);
+          var spheres = new List<int>();
+          spheres.AddRange(da.balls);
+          spheres.AddRange(da.zodiacs);
           d.Grid = new Grid();
-          d.Grid.SphereIds = ball;
+          d.Grid.SphereIds = spheres;
           d.Grid.DrawId = d.Id;
         }
         foreach (var g in da.grids)
@@ -276,9 +276,9 @@ namespace Calvovo.Managers
 				{
 					// '#' can't occur in a grid's JSON, which holds only numbers.
 					string[] grids = gridsStr.Split('#');
-					foreach(var original in grids)
+					foreach(var serial in grids)
 					{
-						Grid g = Newtonsoft.Json.JsonConvert.DeserializeObject<Grid>(original);
+						Grid g = Newtonsoft.Json.JsonConvert.DeserializeObject<Grid>(serial);
 						// Passes false so the cache being read isn't rewritten for each grid.
 						SaveAddedGrid(g, false);
 					}

@@ -75,7 +75,7 @@ namespace Calvovo.Screens
 		{
 			this.ClearGrids();
 
-			Grid jackPot = null;
+			Grid winningGrid = null;
 			List<Grid> theGrids = new List<Grid>();
 			string titleDate = string.Empty;
 
@@ -86,7 +86,7 @@ namespace Calvovo.Screens
 				if (GridManager.Instance.CurrentGrids != null)
 					theGrids = GridManager.Instance.CurrentGrids;
 				titleDate = ServerManager.Instance.DrawTime.ToString("dd/MM/yyyy");
-				jackPot = null;
+				winningGrid = null;
 			}
 			else
 			{
@@ -99,7 +99,7 @@ namespace Calvovo.Screens
 				Draw d = GridManager.Instance.History[this.index];
 				titleDate = d.DateToString;
 				theGrids = d.Grids;
-				jackPot = d.Grid;
+				winningGrid = d.Grid;
 
 				Debug.Log("MyGridsScreen - LoadGrids() index=" + this.index + " drawId=" + d.Id + " dt=" + d.DateToString);
 			}
@@ -114,11 +114,11 @@ namespace Calvovo.Screens
 
 			this.date.text = titleDate;
 
-			if (jackPot != null)
+			if (winningGrid != null)
 			{
 				this.gridHeader.gameObject.SetActive(true);
 				this.nextDrawText.gameObject.SetActive(false);
-				this.InitGrid(this.gridHeader, jackPot);
+				this.InitGrid(this.gridHeader, winningGrid);
 			}
 			else
 			{
@@ -140,9 +140,9 @@ namespace Calvovo.Screens
 					grid.transform.localScale = new Vector3(1, 1, 1);
 					InitGrid(grid, theGrids[i]);
 
-					if (jackPot != null)
+					if (winningGrid != null)
 					{
-						setGridStars(grid, theGrids[i], jackPot);
+						setGridStars(grid, theGrids[i], winningGrid);
 						grid.Score.text = string.Empty;
 					}
 					else
@@ -180,13 +180,13 @@ namespace Calvovo.Screens
 			}
 		}
 
-		private void setGridStars(GridRowController content, Grid grid, Grid jackPot)
+		private void setGridStars(GridRowController content, Grid grid, Grid winningGrid)
 		{
 			for (int i = 0; i < 7; i++)
 			{
 				// The second argument tells HasElement whether to compare against the sign part
 				// (positions 5 and 6) or the number part of the winning grid.
-				if (!jackPot.HasElement(grid.GetElement(i), (i >= 5)))
+				if (!winningGrid.HasElement(grid.GetElement(i), (i >= 5)))
 				{
 					content.Disable(i);
 				}

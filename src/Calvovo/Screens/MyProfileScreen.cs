@@ -279,11 +279,11 @@ namespace Calvovo.Screens
 		private void SetupBirthDate(string birthDate)
 		{
 			// BirthDate = jj/mm/aaaa
-			string[] temp = birthDate.Split('/');
+			string[] parts = birthDate.Split('/');
 
 			for (int i = 0; i < this.dropdownDay.options.Count; i++)
 			{
-				if (this.dropdownDay.options[i].text == temp[0])
+				if (this.dropdownDay.options[i].text == parts[0])
 				{
 					this.dropdownDay.value = i;
 					break;
@@ -291,7 +291,7 @@ namespace Calvovo.Screens
 			}
 			for (int i = 0; i < this.dropdownMonth.options.Count; i++)
 			{
-				if (this.dropdownMonth.options[i].text == temp[1])
+				if (this.dropdownMonth.options[i].text == parts[1])
 				{
 					this.dropdownMonth.value = i;
 					break;
@@ -299,7 +299,7 @@ namespace Calvovo.Screens
 			}
 			for (int i = 0; i < this.dropdownYear.options.Count; i++)
 			{
-				if (this.dropdownYear.options[i].text == temp[2])
+				if (this.dropdownYear.options[i].text == parts[2])
 				{
 					this.dropdownYear.value = i;
 					break;
@@ -328,10 +328,10 @@ namespace Calvovo.Screens
 			cbSexM.normalColor = new Color(1.0f, 0.6f, 0.6f);
 
 			// Run last, so the validate button follows the current inputs after every check.
-			this.CheckMofifications();
+			this.CheckModifications();
 		}
 
-		private void CheckMofifications()
+		private void CheckModifications()
 		{
 			bool anyChange = false;
 			if (this.inputFirstName.text != ProfileManager.Instance.FirstName) anyChange = true;

@@ -455,11 +455,11 @@ namespace Calvovo.Screens
 				}
 				tube.SetActive (true);
 				rowCartouche.SetActive (true);
-				bool v = balls.Count >= 5;
+				bool isSign = balls.Count >= 5;
 				int id = DrawManager.Instance.CurrentDraw.SphereIds [balls.Count];
 				// When the first sign arrives, the five number balls are hidden to free the
 				// machine.
-				if (v && balls [0].activeInHierarchy) 
+				if (isSign && balls [0].activeInHierarchy) 
 				{
 					for (var i = 0; i < 5; i++) 
 					{
