@@ -81,12 +81,7 @@ public class ApiManager : MonoBehaviour
 
     public void GotoAppStore ()
     {
-        String link = null;
-        link = "https://play.google.com/store/apps/details?id=com.example.app";
-
-        if (link != null) {
-            Application.OpenURL(link);
-        }
+        Application.OpenURL("https://play.google.com/store/apps/details?id=com.example.app");
     }
 
     /// <summary>
@@ -266,7 +261,7 @@ public class ApiManager : MonoBehaviour
 
     private void AddGenericHeaders (HTTPRequest request)
     {
-        request.AddHeader ("Appid", 1.ToString ());
+        request.AddHeader ("Appid", "1");
         request.AddHeader ("Deviceplatform", Application.platform.ToString ());
         request.AddHeader ("Clientversion", "1.3.13");
         // Authkey is added only once a non-empty token exists, so login requests go out without
@@ -628,7 +623,7 @@ public class ApiManager : MonoBehaviour
             }
             foreach (KeyValuePair<string, string> v in values)
             {
-                this.UserValues[v.Key.ToString()] = v.Value.ToString();
+                this.UserValues[v.Key] = v.Value.ToString();
             }
 
             return;
@@ -642,7 +637,7 @@ public class ApiManager : MonoBehaviour
         foreach (KeyValuePair<string, string> v in values)
         {
             // A null value throws here, because ToString is called on it.
-            data.Add(v.Key.ToString(), v.Value.ToString());
+            data.Add(v.Key, v.Value.ToString());
 
         }
 
@@ -742,7 +737,7 @@ public class ApiManager : MonoBehaviour
 
         foreach (KeyValuePair<String, String> v in userData) 
         {
-            data.Add (v.Key.ToString(), v.Value as String);
+            data.Add (v.Key, v.Value);
         }
         
 

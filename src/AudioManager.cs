@@ -105,7 +105,7 @@ public class AudioManager : MonoBehaviour {
 		}
 		set
 		{
-			PlayerPrefs.SetInt("mute", value == true ? 1 : 0);
+			PlayerPrefs.SetInt("mute", value ? 1 : 0);
 		}
 	}
 
@@ -167,8 +167,7 @@ public class AudioManager : MonoBehaviour {
 		source = null;
 		if (sfx != null)
 		{
-			var src = MusicManager.Instance.PlayLoopSound(sfx, 1.0f);
-			source = src;
+			source = MusicManager.Instance.PlayLoopSound(sfx, 1.0f);
 		}
 	}
 
@@ -177,8 +176,7 @@ public class AudioManager : MonoBehaviour {
 		source = null;
 		if (sfx != null)
 		{
-			var src = MusicManager.Instance.PlaySound(sfx, 1.0f);
-			source = src;
+			source = MusicManager.Instance.PlaySound(sfx, 1.0f);
 		}
 	}
 

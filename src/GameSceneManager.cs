@@ -147,7 +147,7 @@ public class GameSceneManager : AppSceneManager
 	{
 		// This must happen here because the MonoBehaviour overload of ShowScreen never touches
 		// currentScreen; without it the prefab screen would stay under the home screen.
-		if ((bool)this.currentScreen)
+		if (this.currentScreen)
 		{
 			UnityEngine.Object.Destroy(this.currentScreen.gameObject);
 		}
@@ -188,12 +188,12 @@ public class GameSceneManager : AppSceneManager
 
 	public void ShowWatchDrawLiveScreen()
 	{
-		base.StartCoroutine(this.ShowWatchDrawLiveScreenRoutine(null));
+		StartCoroutine(this.ShowWatchDrawLiveScreenRoutine(null));
 	}
 
 	public void ShowWatchDrawReplayScreen()
 	{
-		base.StartCoroutine(this.ShowWatchDrawLiveScreenRoutine(UserManager.Instance.LastDraw));
+		StartCoroutine(this.ShowWatchDrawLiveScreenRoutine(UserManager.Instance.LastDraw));
 	}
 
 	/// <summary>
@@ -260,7 +260,7 @@ public class GameSceneManager : AppSceneManager
 
 	private void ShowScreen(GameObject screenPrefab, bool destroyPreviousScreen = true, MonoBehaviour backScreen = null)
 	{
-		if ((bool)this.currentScreen && this.currentScreen.name == screenPrefab.name)
+		if (this.currentScreen && this.currentScreen.name == screenPrefab.name)
 		{
 			return;
 		}
@@ -273,9 +273,9 @@ public class GameSceneManager : AppSceneManager
 		}
 		// The new screen is created and parented before the old one is destroyed. Destroy takes
 		// effect at the end of the frame.
-		GameObject newScreen = UnityEngine.Object.Instantiate(screenPrefab) as GameObject;
+		GameObject newScreen = UnityEngine.Object.Instantiate(screenPrefab);
 		newScreen.transform.SetParent(this.screenContainer);
-		if (destroyPreviousScreen && (bool)this.currentScreen)
+		if (destroyPreviousScreen && this.currentScreen)
 		{
 			UnityEngine.Object.Destroy(this.currentScreen.gameObject);
 		}
@@ -306,7 +306,7 @@ public class GameSceneManager : AppSceneManager
 
 	private void InstantiateScreen(GameObject screenPrefab)
 	{
-		GameObject screen = UnityEngine.Object.Instantiate(screenPrefab) as GameObject;
+		GameObject screen = UnityEngine.Object.Instantiate(screenPrefab);
 		screen.transform.SetParent(this.screenContainer);
 	}
 

@@ -47,12 +47,12 @@ public class MatchFeedback : MonoBehaviour
 	public void Awake()
 	{
 		// Starts at zero scale so ShowRoutine grows it from nothing.
-		base.transform.localScale = Vector3.zero;
+		transform.localScale = Vector3.zero;
 	}
 
 	public void Start()
 	{
-		base.StartCoroutine(this.ShowRoutine());
+		StartCoroutine(this.ShowRoutine());
 	}
 
 	public void Update()
@@ -67,31 +67,11 @@ public class MatchFeedback : MonoBehaviour
 	/// </summary>
 	private IEnumerator ShowRoutine()
 	{
-		iTween.ScaleTo(base.gameObject, iTween.Hash(new object[]
-		{
-			"scale",
-			Vector3.one,
-			"isLocal",
-			true,
-			"time",
-			0.35f,
-			"easeType",
-			iTween.EaseType.easeOutCubic
-		}));
+		iTween.ScaleTo(gameObject, iTween.Hash("scale", Vector3.one, "isLocal", true, "time", 0.35f, "easeType", iTween.EaseType.easeOutCubic));
 		yield return new WaitForSeconds(3f);
-		iTween.ScaleTo(base.gameObject, iTween.Hash(new object[]
-		{
-			"scale",
-			Vector3.zero,
-			"isLocal",
-			true,
-			"time",
-			0.35f,
-			"easeType",
-			iTween.EaseType.easeInCubic
-		}));
+		iTween.ScaleTo(gameObject, iTween.Hash("scale", Vector3.zero, "isLocal", true, "time", 0.35f, "easeType", iTween.EaseType.easeInCubic));
 		yield return new WaitForSeconds(1f);
-		UnityEngine.Object.Destroy(base.gameObject);
+		UnityEngine.Object.Destroy(gameObject);
 	}
 
 	/// <summary>
@@ -99,6 +79,6 @@ public class MatchFeedback : MonoBehaviour
 	/// </summary>
 	public void OnDisable()
 	{
-		UnityEngine.Object.Destroy(base.gameObject);
+		UnityEngine.Object.Destroy(gameObject);
 	}
 }

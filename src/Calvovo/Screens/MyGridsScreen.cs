@@ -137,7 +137,7 @@ namespace Calvovo.Screens
 				{
 					GridRowController grid = GameObject.Instantiate(gridPrefab);
 					grid.gameObject.transform.SetParent(parent.transform);
-					grid.transform.localScale = new Vector3(1, 1, 1);
+					grid.transform.localScale = Vector3.one;
 					InitGrid(grid, theGrids[i]);
 
 					if (winningGrid != null)
@@ -203,7 +203,7 @@ namespace Calvovo.Screens
 			}
 			else
 			{
-				obj.Numbers[index].text = id + ("");
+				obj.Numbers[index].text = id + string.Empty;
 			}
 		}
 

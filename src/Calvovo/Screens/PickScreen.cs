@@ -64,10 +64,7 @@ namespace Calvovo.Screens
 				elements.Add(element);
 				element.OnElementClicked += OnElementClicked;
 			}
-			titlePickNumbers.text = string.Format ("screen.game.instructions".Localize (), new object[] {
-				targetNumberAmount,
-				targetSignAmount
-			});
+			titlePickNumbers.text = string.Format ("screen.game.instructions".Localize (), targetNumberAmount, targetSignAmount);
 
 			if (ServerManager.Instance.NbNoAdGrids > 0) {
 				noAdBox.SetActive (true);

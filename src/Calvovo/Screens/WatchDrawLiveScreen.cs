@@ -135,13 +135,9 @@ namespace Calvovo.Screens
 			// Strong gravity drives the ball physics in the machine.
 			Physics.gravity = new Vector3 (0, -1000, 0);
 
-			activeGridsText.text = string.Format("screen.watchdraw.activegrids".Localize(), new object[] {
-				DrawManager.Instance.PlayerGrids.Count
-			});
+			activeGridsText.text = string.Format("screen.watchdraw.activegrids".Localize(), DrawManager.Instance.PlayerGrids.Count);
 
-			winnerGridText.text = string.Format("screen.watchdraw.winnergrids".Localize(), new object[] {
-				0
-			});
+			winnerGridText.text = string.Format("screen.watchdraw.winnergrids".Localize(), 0);
 
 			if (balls == null) 
 			{
@@ -337,7 +333,7 @@ namespace Calvovo.Screens
 		
 			go.transform.SetParent (machineObject.transform);
 			go.transform.localScale = scale;
-			go.transform.localEulerAngles = new Vector3((float)UnityEngine.Random.Range(0, 360), (float)UnityEngine.Random.Range(0, 360), (float)UnityEngine.Random.Range(0, 360));
+			go.transform.localEulerAngles = new Vector3(UnityEngine.Random.Range(0, 360), UnityEngine.Random.Range(0, 360), UnityEngine.Random.Range(0, 360));
 
 			MeshRenderer rend = go.GetComponent<MeshRenderer>();
 			Material mat = rend.material;
@@ -519,9 +515,7 @@ namespace Calvovo.Screens
 								AudioManager.Instance.PlaySound(AudioManager.Instance.audioWatchDraw.jackpot, 0f, true);
 							}
 						}
-						winnerGridText.text = string.Format("screen.watchdraw.winnergrids".Localize(), new object[] {
-							DrawManager.Instance.WinningGrids.Count
-						});
+						winnerGridText.text = string.Format("screen.watchdraw.winnergrids".Localize(), DrawManager.Instance.WinningGrids.Count);
 					};
 				}
 				LaunchBall (id, onStop);
